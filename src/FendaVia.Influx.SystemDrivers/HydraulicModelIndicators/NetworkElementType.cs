@@ -1,0 +1,8 @@
+namespace FendaVia.Influx.HydraulicModelIndicators
+{
+    internal enum NetworkElementType
+    {
+        StorageTank,
+        Branch
+    }
+}
