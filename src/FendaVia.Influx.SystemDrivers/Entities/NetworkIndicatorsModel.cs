@@ -20,6 +20,8 @@ using FendaVia.Influx.Model.Hydraulic;
 
 namespace FendaVia.Influx.HydraulicModelIndicators.Entities
 {
+	using Model = FendaVia.Influx.Execution.Model;
+
 	/// <summary>
 	/// Network indicator model
 	/// </summary>
