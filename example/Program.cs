@@ -76,7 +76,7 @@ foreach (ScalarTimeSeries series in model?.GetOutputTimeSeries(host.Store) ?? []
     }
 }
 
-foreach (var indicator in host.Indicators.Indicators.Values)
+foreach (var indicator in input.Indicators is null ? [] : host.Indicators.Indicators.Values.ToList())
 {
     foreach (var area in areas)
     {
