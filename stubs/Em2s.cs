@@ -358,7 +358,6 @@ namespace FendaVia.Em2s.Runtime
 namespace FendaVia.Em2s.TimeSeries
 {
     using FendaVia.Em2s.TimeSeries.ForecastData;
-    using FendaVia.Em2s.TimeSeries.Metadata;
 
     /// <summary>A time series.</summary>
     public interface ITimeSeriesBase
