@@ -89,7 +89,7 @@ public sealed record NetworkInput(
                 Name = branch.Mnemonic,
                 Mnemonic = branch.Mnemonic,
                 MaximumStorageVolume = branch.MaximumStorageVolume,
-                VolumeTimeSeries = Series(branch.Volume, $"{branch.Mnemonic} volume"),
+                VolumeTimeSeries = Series(branch.Volume, $"{branch.Mnemonic} volume") ?? new ScalarTimeSeries($"{branch.Mnemonic} volume"),
             });
         }
 

@@ -122,6 +122,8 @@ namespace FendaVia.Em2s
     /// <summary>The platform's time.</summary>
     public interface ITimeService
     {
+        /// <summary>Gets the current time.</summary>
+        DateTime CurrentTime { get; }
     }
 
     /// <summary>The configuration's entities.</summary>
@@ -306,9 +308,9 @@ namespace FendaVia.Em2s.Execution
     /// <summary>A task's pending changes.</summary>
     public sealed record TimeSeriesTrackerChangeSet(Guid TaskId, IReadOnlyList<TimeSeriesChange> Changes)
     {
-        /// <summary>The interval from the earliest to the latest time of the changes.</summary>
+        /// <summary>The interval from the earliest time of the changes to the later of their latest time and the current time.</summary>
         public Task<IntervalTime> GetExtendedComputeIntervalTimeAsync(ITimeService timeService, CancellationToken cancellationToken) =>
-            Task.FromResult(new IntervalTime(this.Changes.Min(c => c.Start), this.Changes.Max(c => c.End)));
+            Task.FromResult(new IntervalTime(this.Changes.Min(c => c.Start), new[] { this.Changes.Max(c => c.End), timeService.CurrentTime }.Max()));
     }
 
     /// <summary>The tracker, in memory.</summary>

@@ -211,6 +211,7 @@ namespace FendaVia.Influx.AutoConfigurators
 
 namespace FendaVia.Influx.Execution
 {
+    using FendaVia.Em2s;
     using FendaVia.Em2s.Configuration;
     using FendaVia.Em2s.Execution;
     using FendaVia.Em2s.Runtime;
@@ -290,9 +291,9 @@ namespace FendaVia.Influx.Execution
         IComputeDispatcherFactory ComputeDispatcherFactory { get; }
     }
 
-    /// <summary>A task run of the host: keeps the last progress and the fault.</summary>
+    /// <summary>A task run of the host: its time service gives the run's time; keeps the last progress and the fault.</summary>
     public sealed class InfluxTaskExecutionContext(Model model, DateTime currentTime, IServiceProvider services, IComputeDispatcherFactory dispatchers)
-        : IInfluxTaskExecutionContext, ITaskProgress
+        : IInfluxTaskExecutionContext, ITaskProgress, ITimeService, IServiceProvider
     {
         /// <summary>Gets the executed model.</summary>
         public Model Model => model;
@@ -304,7 +305,7 @@ namespace FendaVia.Influx.Execution
         public CancellationToken CancellationToken => CancellationToken.None;
 
         /// <inheritdoc />
-        public IServiceProvider ServiceProvider => services;
+        public IServiceProvider ServiceProvider => this;
 
         /// <inheritdoc />
         public ITaskProgress Progress => this;
@@ -320,6 +321,9 @@ namespace FendaVia.Influx.Execution
 
         /// <inheritdoc />
         public void ReportProgress(double percent) => this.LastProgress = percent;
+
+        /// <inheritdoc />
+        public object GetService(Type serviceType) => serviceType == typeof(ITimeService) ? this : services.GetService(serviceType);
     }
 
     /// <summary>Runs models.</summary>

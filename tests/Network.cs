@@ -6,7 +6,7 @@ using FendaVia.Influx.Entities;
 using FendaVia.Influx.HydraulicModelIndicators.Example;
 
 /// <summary>
-/// The worked figures' network (area North: tank T1, branches B1 and B2), read and started as the example host does.
+/// The worked figures' network (area North: tank T1, branches B1, B2 and B3 without volume), read and started as the example host does.
 /// </summary>
 internal static class Network
 {
@@ -18,9 +18,10 @@ internal static class Network
             { "mnemonic": "B1", "maximumStorageVolume": 200,
               "volume": { "samples": { "2026-03-01T00:00:00": 50, "2026-03-01T01:00:00": 80 },
                           "forecasts": { "2026-03-01T00:00:00": { "2026-03-01T00:00:00": 60, "2026-03-01T02:00:00": 90 } } } },
-            { "mnemonic": "B2", "maximumStorageVolume": 300, "volume": { "samples": { "2026-03-01T00:00:00": 100 } } } ],
-          "areas": [ { "name": "North", "model": "Main", "branches": ["B1", "B2"], "storageTanks": [ { "name": "T1", "maximumVolume": 500,
-            "volume": { "samples": { "2026-03-01T00:00:00": 200, "2026-03-01T00:30:00": 260, "2026-03-01T01:15:00": 240 } },
+            { "mnemonic": "B2", "maximumStorageVolume": 300, "volume": { "samples": { "2026-03-01T00:00:00": 100 } } },
+            { "mnemonic": "B3", "maximumStorageVolume": 0 } ],
+          "areas": [ { "name": "North", "model": "Main", "branches": ["B1", "B2", "B3"], "storageTanks": [ { "name": "T1", "maximumVolume": 500,
+            "volume": { "samples": { "2026-03-01T00:00:00": 200, "2026-03-01T00:30:00": 260, "2026-03-01T01:00:00": 240 } },
             "modelVolume": { "forecasts": { "2026-03-01T00:00:00": {
               "2026-03-01T00:00:00": 210, "2026-03-01T01:00:00": 230, "2026-03-01T02:00:00": 220, "2026-03-01T03:00:00": 250 } } } } ] } ] }
         """;

@@ -9,7 +9,8 @@ public class NetworkIndicatorsTaskTests
     [Fact]
     public void ObservedTaskSavesHourlyMaximaOfStoredVolumeAndFillingPercentage()
     {
-        var host = Start();
+        // Without forecasts, the latest change is T1's sample at 01:00: its hour is computed up to the run's time.
+        var host = Start(n => n["branches"][0]["volume"]["forecasts"] = n["areas"][0]["storageTanks"][0]["modelVolume"] = null);
         var run = Assert.Single(host.RunScheduledTasks(Now));
         var north = Area(host, "North");
 
@@ -18,8 +19,8 @@ public class NetworkIndicatorsTaskTests
         Assert.Equal(new double?[] { 0.52, 0.48 }, Observed(north, StorageTankFillingPercentageTag));
         Assert.Equal(new double?[] { 150, 180 }, Observed(north, BranchStoredVolumeTag));
         Assert.Equal(new double?[] { 0.3, 0.36 }, Observed(north, BranchFillingPercentageTag));
-        Assert.Equal(new double?[] { 410, 440 }, Observed(north, NetworkStoredVolumeTag));
-        Assert.Equal(new double?[] { 0.41, 0.44 }, Observed(north, NetworkFillingPercentageTag));
+        Assert.Equal(new double?[] { 410, 420 }, Observed(north, NetworkStoredVolumeTag));
+        Assert.Equal(new double?[] { 0.41, 0.42 }, Observed(north, NetworkFillingPercentageTag));
         Assert.Equal(T(0), north.GetAttachedScalarTimeSeries(NetworkStoredVolumeTag).DataSamples[0].Time);
         Assert.Equal(100, run.LastProgress);
         Assert.Contains(host.Dispatchers.Dispatched, d => d.Series == north.GetAttachedScalarTimeSeries(NetworkStoredVolumeTag) && d.ForecastTime is null);
