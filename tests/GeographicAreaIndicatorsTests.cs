@@ -19,6 +19,7 @@ public class GeographicAreaIndicatorsTests
         Assert.Equal((T(1), 180d), (maximum.Time, maximum.Value));
         Assert.Equal(("Maximum inline stored volume", 180d, "Volume"), (instant.Name, instant.Sample.Value, instant.Quantity));
         Assert.Equal(("Network stored volume variation", T(2), 70d), (variation.Name, variation.Sample.Time, variation.Sample.Value));
+        Assert.Equal("Volume", host.Indicators.Indicators[GeographicAreaIndicators.InstantNetworkStoredVolumeVariationKey].Quantity);
     }
 
     [Fact]

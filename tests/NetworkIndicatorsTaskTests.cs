@@ -1,6 +1,7 @@
 namespace FendaVia.Influx.HydraulicModelIndicators.Tests;
 
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Influx.Entities;
 using static FendaVia.Influx.HydraulicModelIndicators.AreaAutoConfigurator;
 using static Network;
 
@@ -77,6 +78,22 @@ public class NetworkIndicatorsTaskTests
         Assert.Equal(
             new[] { DataSampleStatus.Estimated, DataSampleStatus.Estimated },
             dry.GetAttachedScalarTimeSeries(StorageTankFillingPercentageTag).DataSamples.Select(s => s.Status));
+    }
+
+    [Fact]
+    public void EachHourTakesTheStatusOfItsOwnSamples()
+    {
+        var host = Start(n => AddArea(n, """
+            { "name": "Mixed", "storageTanks": [ { "name": "T5", "maximumVolume": 100,
+                "volume": { "samples": { "2026-03-01T00:00:00": 10, "2026-03-01T01:00:00": 20 } } } ] }
+            """));
+        host.Store.GetAll<StorageTank>().Single(t => t.Name == "T5").VolumeTimeSeries
+            .SaveDataSamplesAsync([new(T(0), 10, DataSampleStatus.Estimated)]).GetAwaiter().GetResult();
+        host.RunScheduledTasks(Now);
+
+        Assert.Equal(
+            new[] { DataSampleStatus.Estimated, DataSampleStatus.Valid },
+            Area(host, "Mixed").GetAttachedScalarTimeSeries(StorageTankStoredVolumeTag).DataSamples.Select(s => s.Status));
     }
 
     [Fact]

@@ -169,7 +169,7 @@ namespace FendaVia.Influx.HydraulicModelIndicators
             indicatorManager.Register(InstantIndicator.Create<IGeographicArea>(
                 InstantNetworkStoredVolumeVariationKey,
                 LocalizableString.FromString(HydraulicIndicatorsResources.InstantNetworkStoredVolumeVariation),
-                StandardQuantities.Flow,
+                StandardQuantities.Volume,
                 ComputeInstantNetworkStoredVolumeVariation));
         }
 

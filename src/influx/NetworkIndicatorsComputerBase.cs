@@ -72,6 +72,7 @@ namespace FendaVia.Influx.HydraulicModelIndicators
                 }
 
                 accumulate = 0;
+                outputStatus = DataSampleStatus.User;
                 setValueFromSample = false;
             }
 
