@@ -67,9 +67,6 @@ namespace FendaVia.Em2s
 
         /// <summary>Percent.</summary>
         public const string Percent = "Percent";
-
-        /// <summary>Flow.</summary>
-        public const string Flow = "Flow";
     }
 
     /// <summary>A quantity of the configuration.</summary>

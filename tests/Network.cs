@@ -13,7 +13,7 @@ internal static class Network
     public static readonly DateTime Now = T(2);
 
     private const string Json = """
-        { "now": "2026-03-01T02:00:00", "defaultForecast": "03:00:00", "quantities": ["Volume", "Percent", "Flow"], "models": ["Main"],
+        { "now": "2026-03-01T02:00:00", "defaultForecast": "03:00:00", "quantities": ["Volume", "Percent"], "models": ["Main"],
           "branches": [
             { "mnemonic": "B1", "maximumStorageVolume": 200,
               "volume": { "samples": { "2026-03-01T00:00:00": 50, "2026-03-01T01:00:00": 80 },
