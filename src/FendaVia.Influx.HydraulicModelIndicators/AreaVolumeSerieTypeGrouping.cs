@@ -37,17 +37,17 @@ internal class AreaVolumeSerieTypeGrouping
 
     internal void AddVolumeSeries(NetworkComputationDependency dependency)
     {
-        var networkEementVolumeSeriesGrouping =
+        var networkElementVolumeSeriesGrouping =
             networkElementVolumeSeries.FirstOrDefault(x => x.NetworkElementType == dependency.NetworkElementType);
-        if (networkEementVolumeSeriesGrouping == null)
+        if (networkElementVolumeSeriesGrouping == null)
         {
-            networkEementVolumeSeriesGrouping = new NetworkElementVolumeSeriesGrouping
+            networkElementVolumeSeriesGrouping = new NetworkElementVolumeSeriesGrouping
             {
                 NetworkElementType = dependency.NetworkElementType
             };
-            networkElementVolumeSeries.Add(networkEementVolumeSeriesGrouping);
+            networkElementVolumeSeries.Add(networkElementVolumeSeriesGrouping);
         }
 
-        networkEementVolumeSeriesGrouping.VolumeSeries.Add(dependency.VolumeSeries);
+        networkElementVolumeSeriesGrouping.VolumeSeries.Add(dependency.VolumeSeries);
     }
 }

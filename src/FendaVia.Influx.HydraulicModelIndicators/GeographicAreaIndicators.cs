@@ -159,12 +159,11 @@ namespace FendaVia.Influx.HydraulicModelIndicators
                 StandardQuantities.Volume,
                 ComputeMaximumInlineStoredVolume));
 
-            var indicator = InstantIndicator.Create<IGeographicArea>(
+            indicatorManager.Register(InstantIndicator.Create<IGeographicArea>(
                 InstantMaximumInlineStoredVolumeKey,
                 LocalizableString.FromString(HydraulicIndicatorsResources.InstantMaximumInlineStoredVolume),
                 StandardQuantities.Volume,
-                ComputeInstantMaximumInlineStoredVolume);
-            indicatorManager.Register(indicator);
+                ComputeInstantMaximumInlineStoredVolume));
 
             indicatorManager.Register(InstantIndicator.Create<IGeographicArea>(
                 InstantNetworkStoredVolumeVariationKey,
@@ -198,7 +197,7 @@ namespace FendaVia.Influx.HydraulicModelIndicators
 
         private static ScalarTimeSeries[] GetBranchesAndStorageTanksVolumeTimeSeries(IArea instance, IIndicatorComputeContext context)
         {
-            IInfluxSettingsService hydraulicModelIndicatorsVirtualSettings = null;
+            IInfluxSettingsService influxSettingsService = null;
             var storageTanks = GetStorageTanks(instance, context);
 
             var volumeTs = GetModelBranchesFromArea(instance, context)
@@ -211,9 +210,9 @@ namespace FendaVia.Influx.HydraulicModelIndicators
                     continue;
                 }
 
-                hydraulicModelIndicatorsVirtualSettings ??= context.ServiceProvider.GetService<IInfluxSettingsService>();
+                influxSettingsService ??= context.ServiceProvider.GetService<IInfluxSettingsService>();
                 if (storageTank.ModelVolumeTimeSeries != null && instance is InfluxEntity influxEntity &&
-                    hydraulicModelIndicatorsVirtualSettings.UseVirtualStorageTankForAreaIndicatorsInSettings(
+                    influxSettingsService.UseVirtualStorageTankForAreaIndicatorsInSettings(
                         influxEntity))
                 {
                     volumeTs.Add(storageTank.ModelVolumeTimeSeries);

@@ -54,7 +54,7 @@ namespace FendaVia.Influx.HydraulicModelIndicators
         internal System.DateTime End { get; init; }
 
         /// <summary>
-        /// The type of ther network or storage tank volume time series.
+        /// The type of the network or storage tank volume time series.
         /// </summary>
         internal VolumeTimeSerieDataType VolumeTimeSerieDataType { get; init; }
 

@@ -28,8 +28,8 @@ namespace FendaVia.Influx.HydraulicModelIndicators
 
             var forecastSeries = query.Series;
 
-            var forecastTimes = (forecastSeries
-                .SelectMany(serie => serie.GetAllForecastTimes(query.Start, query.End)))
+            var forecastTimes = forecastSeries
+                .SelectMany(serie => serie.GetAllForecastTimes(query.Start, query.End))
                 .Distinct();
 
             var allForecasts = new List<ForecastComputationResult>();

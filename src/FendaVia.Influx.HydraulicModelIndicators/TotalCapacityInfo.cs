@@ -2,10 +2,10 @@ namespace FendaVia.Influx.HydraulicModelIndicators;
 
 internal class TotalCapacityInfo
 {
-    public TotalCapacityInfo(double totalVolumeStorageTanks, double totalVolumebranches, double totalVolumeNetwork)
+    public TotalCapacityInfo(double totalVolumeStorageTanks, double totalVolumeBranches, double totalVolumeNetwork)
     {
         TotalVolumeStorageTanks = totalVolumeStorageTanks;
-        TotalVolumeBranches = totalVolumebranches;
+        TotalVolumeBranches = totalVolumeBranches;
         TotalVolumeNetwork = totalVolumeNetwork;
     }
 
